@@ -1,0 +1,31 @@
+namespace GalsaNia.Core.Game.Entities.Modules
+{
+    public class GroundModule :
+        IGameEntityModule
+    {
+        /// <summary>
+        /// Raised in the constructor and lowered only when the finalizer runs, so it lags behind
+        /// real release.
+        /// </summary>
+        static public int InstanceCount = 0;
+
+        #region IGameEntityModule Members
+
+        public GameEntity Owner { get; set; }
+
+        #endregion
+
+        public string MaterialName { get; set; }
+        public string TransitionMaterialName { get; set; }
+
+        public GroundModule()
+        {
+            InstanceCount++;
+        }
+
+        ~GroundModule()
+        {
+            InstanceCount--;
+        }
+    }
+}

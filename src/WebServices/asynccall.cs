@@ -1,0 +1,152 @@
+using GalsaNia.Core.Messages;
+using GalsaNia.Core.Service;
+using GalsaNia.Core.Utils;
+using System;
+
+namespace GalsaNia.Core.WebServices
+{
+	public class WebError
+	{
+		public string message;
+
+		public int code;
+
+		public object[] data;
+	}
+
+	public abstract class AsyncCall<T> : IAsyncCall
+	{
+		public readonly BaseService Service;
+
+		public readonly string Url;
+
+		private Action<T> OnCompleteInvoker;
+
+		private Action<WebError> OnErrorInvoker;
+
+		public string ContentType
+		{
+			get;
+			protected set;
+		}
+
+		public event Action<T> OnComplete
+		{
+			add
+			{
+				this.OnCompleteInvoker = (Action<T>)Delegate.Combine(this.OnCompleteInvoker, value);
+			}
+			remove
+			{
+				this.OnCompleteInvoker = (Action<T>)Delegate.Remove(this.OnCompleteInvoker, value);
+			}
+		}
+
+		public event Action<WebError> OnError
+		{
+			add
+			{
+				this.OnErrorInvoker = (Action<WebError>)Delegate.Combine(this.OnErrorInvoker, value);
+			}
+			remove
+			{
+				this.OnErrorInvoker = (Action<WebError>)Delegate.Remove(this.OnErrorInvoker, value);
+			}
+		}
+
+		public abstract void HandleResult(WebMessage message, string resultText);
+
+		public abstract void PrepareMessage(WebMessage message, params object[] parameters);
+
+		public AsyncCall(BaseService service, string url)
+		{
+			this.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
+			this.Url = url;
+			this.Service = service;
+		}
+
+		public void HandleError(string errorText)
+		{
+			this.FireError(new WebError
+			{
+				message = errorText
+			});
+		}
+
+		public void HandleTimeout(string errorText)
+		{
+			this.FireTimeout(new WebError
+			{
+				message = errorText
+			});
+		}
+
+		protected virtual void FireError(WebError error)
+		{
+			Action<WebError> onErrorInvoker = this.OnErrorInvoker;
+			if (onErrorInvoker != null)
+			{
+				onErrorInvoker(error);
+			}
+		}
+
+		protected virtual void FireTimeout(WebError error)
+		{
+			Action<WebError> onErrorInvoker = this.OnErrorInvoker;
+			if (onErrorInvoker != null)
+			{
+				onErrorInvoker(error);
+			}
+		}
+
+		protected void FireResult(T result)
+		{
+			Action<T> onCompleteInvoker = this.OnCompleteInvoker;
+			if (onCompleteInvoker != null)
+			{
+				onCompleteInvoker(result);
+			}
+		}
+
+		public void Call(Action<T> callback, Action<WebError> errorCallback = null, params object[] @params)
+		{
+			Action<T> internalCallback = null;
+			Action<WebError> internalErrorCallback = null;
+			internalCallback = delegate(T response)
+			{
+				try
+				{
+					if (callback != null)
+					{
+						callback(response);
+					}
+				}
+				finally
+				{
+					this.OnComplete -= internalCallback;
+					this.OnError -= internalErrorCallback;
+				}
+			};
+			this.OnComplete += internalCallback;
+			internalErrorCallback = delegate(WebError error)
+			{
+				try
+				{
+					if (errorCallback != null)
+					{
+						errorCallback(error);
+					}
+				}
+				finally
+				{
+					this.OnComplete -= internalCallback;
+					this.OnError -= internalErrorCallback;
+				}
+			};
+			this.OnError += internalErrorCallback;
+			WebMessage webMessage = this.Service.RemoteServices.CreateMessage();
+			this.PrepareMessage(webMessage, @params);
+			this.Service.RemoteServices.QueueMessage(this, webMessage);
+		}
+	}
+}
