@@ -124,7 +124,7 @@ public class BinarySerializer : IBinarySerializer
     /// <summary>
     /// Copies raw bytes into memory in order; the writer must have used the same length.
     /// </summary>
-    public unsafe void ReadPureStruct(void* target, int length)
+    public unsafe void ReadPureStruct(void* target, uint length)
     {
         var t = (byte*)target;
         for (var i = 0; i < length; i++)
@@ -133,7 +133,7 @@ public class BinarySerializer : IBinarySerializer
         }
     }
 
-    public unsafe void WritePureStruct(void* source, int length)
+    public unsafe void WritePureStruct(void* source, uint length)
     {
         var s = (byte*)source;
         for (var i = 0; i < length; i++)

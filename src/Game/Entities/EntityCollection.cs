@@ -220,7 +220,7 @@ namespace GalsaNia.Core.Game.Entities
             {
                 if (types.Value.Contains(entity))
                 {
-                    return types.Key;
+                    return (GameEntityType)types.Key;
                 }
             }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using GalsaNia.Core.Game.Renderers;
 
 namespace GalsaNia.Core.Game.Entities.Modules
 {

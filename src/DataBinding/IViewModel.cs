@@ -1,0 +1,9 @@
+namespace GalsaNia.Core.DataBinding
+{
+    /// <summary>
+    /// Marks view-model classes.
+    /// </summary>
+    public interface IViewModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalsaNia.Core.Game.Entities
+{
+    public enum GameEntityState
+    {
+        Undefined
+    }
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using GalsaNia.Core.Game;
+using GalsaNia.Core.Game.Entities;
+
+namespace GalsaNia.Core.Messages
+{
+	public class EntityDeformedMessage : MessageBase
+	{
+		public GameEntity Entity
+		{
+			get;
+			private set;
+		}
+
+		public IEnumerable<Cell> OldOccupiedCells
+		{
+			get;
+			private set;
+		}
+
+		public EntityDeformedMessage(object sender, GameEntity entity, IEnumerable<Cell> oldOccupiedCells)
+			: base(sender)
+		{
+			Entity = entity;
+			OldOccupiedCells = oldOccupiedCells;
+		}
+	}
+}

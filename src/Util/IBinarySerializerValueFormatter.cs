@@ -1,0 +1,9 @@
+using System;
+
+namespace GalsaNia.Core.Util
+{
+    public interface IBinarySerializerValueFormatter
+    {
+        Type FormattedType { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalsaNia.Core.Utils
+{
+	public enum LogLevel
+	{
+		Log,
+		Warning,
+		Error
+	}
+}

@@ -1,0 +1,11 @@
+namespace GalsaNia.Core.WebServices
+{
+	public interface IAsyncCall
+	{
+		void HandleResult(WebMessage message, string resultText);
+
+		void HandleError(string errorText);
+
+		void HandleTimeout(string errorText);
+	}
+}

@@ -1,0 +1,14 @@
+namespace GalsaNia.Core.WebServices
+{
+	public interface IRemoteServices
+	{
+		string Endpoint
+		{
+			get;
+		}
+
+		WebMessage CreateMessage();
+
+		void QueueMessage(IAsyncCall call, WebMessage message);
+	}
+}
