@@ -74,9 +74,8 @@ public class BinarySerializer : IBinarySerializer
 
     public void Write<T>(T value)
     {
-        // Both flags are set before the check, so even a rejected call fixes this instance's mode.
-        _written = true;
         if (_read) throw new InvalidOperationException("Do read OR write");
+        _written = true;
 
         if (!typeof(T).IsValueType) WriteReferenceType(value);
         else GetFormatter<T>().Write(value, this);
@@ -113,8 +112,8 @@ public class BinarySerializer : IBinarySerializer
 
     public T Read<T>()
     {
-        _read = true;
         if (_written) throw new InvalidOperationException("Do read OR write");
+        _read = true;
 
         var formatter = GetFormatter<T>();
         var result = Read(formatter);

@@ -56,8 +56,7 @@ namespace GalsaNia.Core.Game
 
 		public bool isCorner()
 		{
-			// True for every multiple of 3, which includes CENTRAL (0) and values such as 15.
-			return type % 3 == 0;
+			return type == CORNER_N || type == CORNER_E || type == CORNER_S || type == CORNER_W;
 		}
 	}
 
@@ -78,13 +77,12 @@ namespace GalsaNia.Core.Game
 		}
 
 		/// <summary>
-		/// The new list holds the same Tile objects, so translate on the clone also moves this
-		/// chunk's tiles. The clone's bounds start at (0, 0, 0, 0) and are not copied.
+		/// The clone gets copies of the tiles. Its bounds start at (0, 0, 0, 0) and are not copied.
 		/// </summary>
 		public TileChunk clone()
 		{
 			var res = new TileChunk(terrainID);
-			res.tiles = tiles.ToList();
+			res.tiles = tiles.Select(t => new Tile(t.x, t.y, t.type)).ToList();
 			return res;
 		}
 
@@ -119,13 +117,13 @@ namespace GalsaNia.Core.Game
 				{
 					if((t.type & Tile.EDGE_NE) == Tile.EDGE_NE)
 						//north
-						set.Add(t.x, t.y - 1, 1, 1);
+						set.Add(t.x, t.y + 1, 1, 1);
 					if((t.type & Tile.EDGE_SE) == Tile.EDGE_SE)
 						//east
 						set.Add(t.x + 1, t.y, 1, 1);
 					if((t.type & Tile.EDGE_SW) == Tile.EDGE_SW)
 						//south
-						set.Add(t.x, t.y + 1, 1, 1);
+						set.Add(t.x, t.y - 1, 1, 1);
 					if((t.type & Tile.EDGE_NW) == Tile.EDGE_NW)
 						//west
 						set.Add(t.x - 1, t.y, 1, 1);
@@ -135,13 +133,13 @@ namespace GalsaNia.Core.Game
 				{					
 					if(t.type == Tile.EDGE_NE)
 						//north
-						set.Add(t.x, t.y - 1, 1, 1);
+						set.Add(t.x, t.y + 1, 1, 1);
 					if(t.type == Tile.EDGE_SE)
 						//east
 						set.Add(t.x + 1, t.y, 1, 1);
 					if(t.type == Tile.EDGE_SW)
 						//south
-						set.Add(t.x, t.y + 1, 1, 1);
+						set.Add(t.x, t.y - 1, 1, 1);
 
 					//west
 					if(t.type == Tile.EDGE_NW)
@@ -182,16 +180,15 @@ namespace GalsaNia.Core.Game
 
 		/// <summary>
 		/// Call only while bounds is set, because clearBounds leaves it null. Width and height are
-		/// max minus min: tiles at x 2..5 give left 2, width 3, and a single tile gives 0. right
-		/// and bottom start at 0 and never go below it. On an empty list the width comes out
-		/// -16777215.
+		/// max minus min: tiles at x 2..5 give left 2, width 3, and a single tile gives 0. On an
+		/// empty list the width comes out -33554430.
 		/// </summary>
 		public void updateBounds()
 		{
 			int top = 16777215;
 			int left = 16777215;
-			int bottom = 0;
-			int right = 0;
+			int bottom = -16777215;
+			int right = -16777215;
 
 			foreach(Tile t in tiles)
 			{
