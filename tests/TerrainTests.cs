@@ -11,11 +11,6 @@ namespace GalsaNia.Core.Tests
 {
     public class TerrainTests
     {
-        static (int, int)[] Sorted(IEnumerable<Cell> cells)
-        {
-            return cells.Select(c => (c.X, c.Y)).OrderBy(t => t).ToArray();
-        }
-
         static GameEntity SquareWithBorder(out BorderModule border)
         {
             var entity = Entity(new MessageBus(), SilentEntityManager.LAYER_GAME_OBJECT, 10, 10, new CellSet(0, 0, 3, 3));

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using GalsaNia.Core.Game;
 using GalsaNia.Core.Game.Entities;
 using GalsaNia.Core.Game.Entities.Modules;
@@ -50,6 +52,11 @@ namespace GalsaNia.Core.Tests
             entity.AddModule(new SpatialStatePublisherModule(bus));
             entity.Spatial.Init(x, y, new CellSet(0, 0, 1, 1));
             return entity;
+        }
+
+        public static (int, int)[] Sorted(IEnumerable<Cell> cells)
+        {
+            return cells.Select(c => (c.X, c.Y)).OrderBy(t => t).ToArray();
         }
 
         public static Cell C(int x, int y)
