@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using GalsaNia.Core.DataBinding;
 using GalsaNia.Core.Game;
 using GalsaNia.Core.Messages;

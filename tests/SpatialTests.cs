@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.Core.Game;
 using GalsaNia.Core.Game.Entities;
-using GalsaNia.Core.Game.Entities.Modules;
 using GalsaNia.Core.Messages;
 using Xunit;
 using static GalsaNia.Core.Tests.World;
