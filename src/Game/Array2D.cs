@@ -1,3 +1,5 @@
+using System;
+
 namespace GalsaNia.Core.Game
 {
 	/// <summary>
@@ -49,9 +51,9 @@ namespace GalsaNia.Core.Game
 		/// </summary>
 		public Array2D<T> clipped(int x, int y, int width, int height)
 		{
-			int l = System.Math.Max(x, left), t = System.Math.Max(y, top);
-			int r = System.Math.Min(x + width, right), b = System.Math.Min(y + height, bottom);
-			var result = new Array2D<T>(l, t, System.Math.Max(r - l, 0), System.Math.Max(b - t, 0));
+			int l = Math.Max(x, left), t = Math.Max(y, top);
+			int r = Math.Min(x + width, right), b = Math.Min(y + height, bottom);
+			var result = new Array2D<T>(l, t, Math.Max(r - l, 0), Math.Max(b - t, 0));
 			for(int i = l; i < r; i++)
 				for(int j = t; j < b; j++)
 					result.set(i, j, get(i, j, default(T)));
