@@ -66,8 +66,8 @@ namespace GalsaNia.Core.Game
 			{
 				if(_cells.Count == 0)
 					return new Rectangle2D(0, 0, 0, 0);
-				int left = _cells.Min(c => c.X), top = _cells.Min(c => c.Y);
-				return new Rectangle2D(left, top, _cells.Max(c => c.X) - left + 1, _cells.Max(c => c.Y) - top + 1);
+				var topLeft = GetTopLeftCell();
+				return new Rectangle2D(topLeft.X, topLeft.Y, _cells.Max(c => c.X) - topLeft.X + 1, _cells.Max(c => c.Y) - topLeft.Y + 1);
 			}
 		}
 
