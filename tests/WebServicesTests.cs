@@ -158,6 +158,25 @@ namespace GalsaNia.Core.Tests
         }
 
         [Fact]
+        public void TwoPendingCallsOnOneInstanceEachGetTheirOwnAnswer()
+        {
+            Configure("");
+            var call = new EchoCall(new BaseService(_remote, "echo"));
+            var answers = new List<string>();
+            string Param(string r) => (string)JsonConvert.DeserializeObject<WebMessagePostData>(r).@params[1];
+            _queue.Down = true;
+            call.Call(r => answers.Add("first " + Param(r)), e => answers.Add("first " + e.message), "a");
+            call.Call(r => answers.Add("second " + Param(r)), e => answers.Add("second " + e.message), "b");
+            for (int i = 0; i < 3; i++)
+                _remote.TimedUpdate(0.1f);
+            _queue.Down = false;
+            for (int i = 0; i < 3; i++)
+                _remote.TimedUpdate(0.1f);
+
+            Assert.Equal(new[] { "first down", "second b" }, answers);
+        }
+
+        [Fact]
         public void CallWithoutCredentialsSendsNoAuthorization()
         {
             Configure("");

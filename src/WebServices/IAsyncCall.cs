@@ -6,6 +6,6 @@ namespace GalsaNia.Core.WebServices
 
 		void HandleError(string errorText);
 
-		void HandleTimeout(string errorText);
+		void HandleTimeout(WebMessage message, string errorText);
 	}
 }

@@ -24,6 +24,10 @@ namespace GalsaNia.Core.WebServices
 
 		private Action<WebError> OnErrorInvoker;
 
+		// The message whose answer is being handed on, so that each Call takes only its own;
+		// null hands it to every pending Call.
+		private WebMessage _answeredMessage;
+
 		public string ContentType
 		{
 			get;
@@ -56,6 +60,12 @@ namespace GalsaNia.Core.WebServices
 
 		public abstract void HandleResult(WebMessage message, string resultText);
 
+		void IAsyncCall.HandleResult(WebMessage message, string resultText)
+		{
+			this._answeredMessage = message;
+			this.HandleResult(message, resultText);
+		}
+
 		public abstract void PrepareMessage(WebMessage message, params object[] parameters);
 
 		public AsyncCall(BaseService service, string url)
@@ -67,14 +77,16 @@ namespace GalsaNia.Core.WebServices
 
 		public void HandleError(string errorText)
 		{
+			this._answeredMessage = null;
 			this.FireError(new WebError
 			{
 				message = errorText
 			});
 		}
 
-		public void HandleTimeout(string errorText)
+		public void HandleTimeout(WebMessage message, string errorText)
 		{
+			this._answeredMessage = message;
 			this.FireTimeout(new WebError
 			{
 				message = errorText
@@ -112,8 +124,13 @@ namespace GalsaNia.Core.WebServices
 		{
 			Action<T> internalCallback = null;
 			Action<WebError> internalErrorCallback = null;
+			WebMessage webMessage = null;
 			internalCallback = delegate(T response)
 			{
+				if (this._answeredMessage != null && this._answeredMessage != webMessage)
+				{
+					return;
+				}
 				try
 				{
 					if (callback != null)
@@ -130,6 +147,10 @@ namespace GalsaNia.Core.WebServices
 			this.OnComplete += internalCallback;
 			internalErrorCallback = delegate(WebError error)
 			{
+				if (this._answeredMessage != null && this._answeredMessage != webMessage)
+				{
+					return;
+				}
 				try
 				{
 					if (errorCallback != null)
@@ -144,7 +165,7 @@ namespace GalsaNia.Core.WebServices
 				}
 			};
 			this.OnError += internalErrorCallback;
-			WebMessage webMessage = this.Service.RemoteServices.CreateMessage();
+			webMessage = this.Service.RemoteServices.CreateMessage();
 			this.PrepareMessage(webMessage, @params);
 			this.Service.RemoteServices.QueueMessage(this, webMessage);
 		}

@@ -65,7 +65,7 @@ namespace GalsaNia.Core.WebServices
 		{
 		}
 
-		public void HandleTimeout(string errorText)
+		public void HandleTimeout(WebMessage message, string errorText)
 		{
 		}
 

@@ -96,7 +96,7 @@ namespace GalsaNia.Core.WebServices
 					UpdateMessageToResend(webMessage);
 					webMessage.tries = 1;
 					_failedMessages.Enqueue(webMessage);
-					asyncCall.HandleTimeout(webMessage.error);
+					asyncCall.HandleTimeout(webMessage, webMessage.error);
 					ServiceLocator.Instance.GetService<IMessageBus>().Publish(new ServerTimeOutMessage(this, false));
 					Logger.Log("WebException (" + webMessage.status.ToString() + ") during calling " + webMessage.postData + ": " + webMessage.error, LogLevel.Warning);
 				}
