@@ -26,9 +26,15 @@ namespace GalsaNia.Core.DataBinding
                 // and announced.
                 if (isSetting) return;
                 isSetting = true;
-                this.value = value;
-                if (ValueChangedInvoker != null) ValueChangedInvoker();
-                isSetting = false;
+                try
+                {
+                    this.value = value;
+                    if (ValueChangedInvoker != null) ValueChangedInvoker();
+                }
+                finally
+                {
+                    isSetting = false;
+                }
             }
         }
 
