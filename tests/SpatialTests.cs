@@ -63,6 +63,9 @@ namespace GalsaNia.Core.Tests
 
             Assert.Equal(new[] { "moved 5,5 to 6,5 from 2", "moved 6,5 to 2,3 from 2", "rotated from 2",
                 "deformed from 2", "moved 2,3 to 0,3 from 3", "deformed from 3", "rotated from 2" }, _messages);
+
+            spatial.Init(5, 5, new CellSet(0, 0, 2, 1));
+            Assert.Equal(new[] { (5, 5), (5, 6) }, Sorted(spatial.OccupiedCells));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace GalsaNia.Core.Game.Entities
 
 		public GameEntity()
 		{
-			InstanceCount++;
+			System.Threading.Interlocked.Increment(ref InstanceCount);
 		}
 
 		private IRenderModule _renderer = null;
@@ -236,7 +236,7 @@ namespace GalsaNia.Core.Game.Entities
 		{
 			// Dispose does not suppress finalization, so this still runs after an explicit Dispose
 			// and decrements once per collected entity.
-			InstanceCount--;
+			System.Threading.Interlocked.Decrement(ref InstanceCount);
 			Dispose(false);
 		}
 

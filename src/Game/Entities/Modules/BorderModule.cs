@@ -34,12 +34,12 @@ namespace GalsaNia.Core.Game.Entities.Modules
 
         public BorderModule()
         {
-            InstanceCount++;
+            System.Threading.Interlocked.Increment(ref InstanceCount);
         }
 
         ~BorderModule()
         {
-            InstanceCount--;
+            System.Threading.Interlocked.Decrement(ref InstanceCount);
         }
 
         public TileChunk GetChunk()

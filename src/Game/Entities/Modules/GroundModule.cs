@@ -20,12 +20,12 @@ namespace GalsaNia.Core.Game.Entities.Modules
 
         public GroundModule()
         {
-            InstanceCount++;
+            System.Threading.Interlocked.Increment(ref InstanceCount);
         }
 
         ~GroundModule()
         {
-            InstanceCount--;
+            System.Threading.Interlocked.Decrement(ref InstanceCount);
         }
     }
 }

@@ -28,14 +28,14 @@ namespace GalsaNia.Core.Game.Entities.Modules
         {
             Owner = owner;
             Cell = GalsaNia.Core.Game.Cell.Empty;
-            InstanceCount++;
+            System.Threading.Interlocked.Increment(ref InstanceCount);
             Rotation = 0;
             Scale = 1;
         }
 
         ~SimpleSpatialModule()
         {
-            InstanceCount--;
+            System.Threading.Interlocked.Decrement(ref InstanceCount);
         }
 
         public float Rotation { get; set; }
@@ -145,11 +145,14 @@ namespace GalsaNia.Core.Game.Entities.Modules
             _localOffsetX = x - ix;
             _localOffsetY = y - iy;
 
+            CellSet oldCells = _dummyCellSet;
             _dummyCellSet = localOccupiedCells;
 
-            // OnMoved returns early on the same cell, so Init at the current cell raises nothing
-            // and keeps StateRevision.
-            OnMoved(oldCell, Cell, _dummyCellSet);
+            // OnMoved returns early on the same cell; a new shape is told as a deform, so Init at
+            // the current cell with other cells still moves StateRevision on.
+            OnMoved(oldCell, Cell, oldCells);
+            if (oldCells.Count != localOccupiedCells.Count || oldCells.Except(localOccupiedCells).Any())
+                OnDeformed(oldCells);
         }
 
         public void Reset(float x, float y, CellSet localOccupiedCells)
@@ -165,11 +168,15 @@ namespace GalsaNia.Core.Game.Entities.Modules
                 _localOffsetY = y - iy;
             }
 
+            CellSet oldCells = _dummyCellSet;
             _dummyCellSet = localOccupiedCells;
 
-            // A new cell set at the same cell raises no event here.
+            // As in SpatialModule.Reset, a new shape is told as a deform before the move; equal
+            // cells in another set count as unchanged.
+            if (oldCells.Count != localOccupiedCells.Count || oldCells.Except(localOccupiedCells).Any())
+                OnDeformed(oldCells);
             if (cellChanged)
-                OnMoved(oldCell, Cell, _dummyCellSet);
+                OnMoved(oldCell, Cell, oldCells);
         }
 
         void OnDeformed(IEnumerable<Cell> oldOccupiedCells)

@@ -56,12 +56,12 @@ namespace GalsaNia.Core.Game.Entities.Modules
             // rotation change notifies the owner's listeners.
             Rotation = 0;
             Scale = 1;
-            InstanceCount++;
+            System.Threading.Interlocked.Increment(ref InstanceCount);
         }
 
         ~SpatialModule()
         {
-            InstanceCount--;
+            System.Threading.Interlocked.Decrement(ref InstanceCount);
         }
 
         public Cell CenterCell
@@ -184,11 +184,8 @@ namespace GalsaNia.Core.Game.Entities.Modules
             // set too.
             _localOccupiedCells = localOccupiedCells;
 
-            _globalOccupiedCells.Clear();
-            foreach (Cell c in localOccupiedCells)
-            {
-                _globalOccupiedCells.Add(GalsaNia.Core.Game.Cell.GetCell(c.X + ix, c.Y + iy));
-            }
+            // Built as Reset and Move build it, so a rotated module keeps its rotated shape.
+            RenewGlobalOccupiedCells();
 
             // Unconditional, with one revision bump; each listener gets a move, even to the same
             // cell, and then a deform.

@@ -20,12 +20,12 @@ namespace GalsaNia.Core.Game.Entities.Modules
         public SpatialStatePublisherModule(Messages.IMessageBus messageBus)
         {
             _messageBus = messageBus;
-            InstanceCount++;
+            System.Threading.Interlocked.Increment(ref InstanceCount);
         }
 
         ~SpatialStatePublisherModule()
         {
-            InstanceCount--;
+            System.Threading.Interlocked.Decrement(ref InstanceCount);
         }
 
         #endregion
