@@ -79,7 +79,7 @@ namespace GalsaNia.Core.WebServices
 				message.originalParameters = _calls[0].Message.originalParameters;
 				message.currentPostData = _calls[0].Message.currentPostData;
 				message.currentPostData.@params = new object[message.originalParameters.Length + 1];
-				message.currentPostData.@params[0] = "msg_" + nextCallId;
+				message.currentPostData.@params[0] = BASIC_MESSAGE_ID_PREFIX + nextCallId;
 				Array.Copy(message.originalParameters, 0, message.currentPostData.@params, 1, message.originalParameters.Length);
 				message.BuildPostData();
 				message.postData = RemoteServices.Converter.SerializeObject(new string[1]

@@ -123,9 +123,9 @@ namespace GalsaNia.Core.WebServices
 		{
 			if (message.postData != null)
 			{
-				if (message.tries > 1 && !message.postData.Contains("r_msg_"))
+				if (message.tries > 1 && !message.postData.Contains(MultiAsyncCall.RETRY_MESSAGE_ID_PREFIX))
 				{
-					message.postData = message.postData.Replace("msg_", "r_msg_");
+					message.postData = message.postData.Replace(MultiAsyncCall.BASIC_MESSAGE_ID_PREFIX, MultiAsyncCall.RETRY_MESSAGE_ID_PREFIX);
 				}
 			}
 			else
