@@ -42,12 +42,10 @@ namespace GalsaNia.Core.WebServices
 		{
 			try
 			{
-				string[] array = RemoteServices.Converter.DeserializeObject<string[]>(resultText);
-				for (int i = 0; i < array.Length; i++)
+				string[] resultTexts = RemoteServices.Converter.DeserializeObject<string[]>(resultText);
+				for (int i = 0; i < resultTexts.Length; i++)
 				{
-					IAsyncCall call = _calls[i].Call;
-					string resultText2 = array[i];
-					call.HandleResult(message, resultText2);
+					_calls[i].Call.HandleResult(message, resultTexts[i]);
 				}
 			}
 			catch (Exception exception)
@@ -82,22 +80,22 @@ namespace GalsaNia.Core.WebServices
 				message.currentPostData.@params[0] = BASIC_MESSAGE_ID_PREFIX + nextCallId;
 				Array.Copy(message.originalParameters, 0, message.currentPostData.@params, 1, message.originalParameters.Length);
 				message.BuildPostData();
-				message.postData = RemoteServices.Converter.SerializeObject(new string[1]
+				message.postData = RemoteServices.Converter.SerializeObject(new[]
 				{
 					message.postData
 				});
 			}
 			else
 			{
-				string[] array = new string[_calls.Count];
-				int num = 0;
+				string[] callPostData = new string[_calls.Count];
+				int index = 0;
 				foreach (Entry call in _calls)
 				{
 					Logger.Log("[RPC:b]" + call.Message.postData, LogLevel.Log);
-					array[num] = call.Message.postData;
-					num++;
+					callPostData[index] = call.Message.postData;
+					index++;
 				}
-				message.postData = RemoteServices.Converter.SerializeObject(array);
+				message.postData = RemoteServices.Converter.SerializeObject(callPostData);
 				Logger.Log("[Resend:b]Resend logic cannot be used for this message because it contains multiple calls: " + message.postData, LogLevel.Warning);
 			}
 		}

@@ -56,10 +56,9 @@ namespace GalsaNia.Core.WebServices
 		public static string SendResponse(HttpListenerRequest request)
 		{
 			string text = request.RawUrl;
-			string[] allKeys = request.QueryString.AllKeys;
-			foreach (string text2 in allKeys)
+			foreach (string key in request.QueryString.AllKeys)
 			{
-				text = text + text2 + ": " + request.QueryString[text2];
+				text = text + key + ": " + request.QueryString[key];
 			}
 			return string.Format("<HTML><BODY>My web page.<br>{0}</BODY></HTML>", WebUtility.HtmlEncode(text));
 		}
@@ -95,8 +94,7 @@ namespace GalsaNia.Core.WebServices
 			Logger.Log("[Remoting:m]Message " + message + " queued.", LogLevel.Log);
 			if (Credentials.Length > 0)
 			{
-				string credentials = Credentials;
-				credentials = Convert.ToBase64String(Encoding.Default.GetBytes(credentials));
+				string credentials = Convert.ToBase64String(Encoding.Default.GetBytes(Credentials));
 				message.headers["Authorization"] = "Basic " + credentials;
 			}
 			message.contentType = "application/x-www-form-urlencoded; charset=utf-8";

@@ -18,7 +18,7 @@ namespace GalsaNia.Core.WebServices
 
 	public class WebMessage
 	{
-		private static int _requstId = 0;
+		private static int _lastRequestId = 0;
 
 		public object[] originalParameters;
 
@@ -48,10 +48,9 @@ namespace GalsaNia.Core.WebServices
 
 		public static WebMessage CreateMessage()
 		{
-			int num = (_requstId = _requstId + 1);
 			return new WebMessage
 			{
-				requestId = num
+				requestId = ++_lastRequestId
 			};
 		}
 
