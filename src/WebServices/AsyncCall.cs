@@ -38,11 +38,11 @@ namespace GalsaNia.Core.WebServices
 		{
 			add
 			{
-				this.OnCompleteInvoker = (Action<T>)Delegate.Combine(this.OnCompleteInvoker, value);
+				this.OnCompleteInvoker += value;
 			}
 			remove
 			{
-				this.OnCompleteInvoker = (Action<T>)Delegate.Remove(this.OnCompleteInvoker, value);
+				this.OnCompleteInvoker -= value;
 			}
 		}
 
@@ -50,11 +50,11 @@ namespace GalsaNia.Core.WebServices
 		{
 			add
 			{
-				this.OnErrorInvoker = (Action<WebError>)Delegate.Combine(this.OnErrorInvoker, value);
+				this.OnErrorInvoker += value;
 			}
 			remove
 			{
-				this.OnErrorInvoker = (Action<WebError>)Delegate.Remove(this.OnErrorInvoker, value);
+				this.OnErrorInvoker -= value;
 			}
 		}
 
@@ -95,29 +95,17 @@ namespace GalsaNia.Core.WebServices
 
 		protected virtual void FireError(WebError error)
 		{
-			Action<WebError> onErrorInvoker = this.OnErrorInvoker;
-			if (onErrorInvoker != null)
-			{
-				onErrorInvoker(error);
-			}
+			this.OnErrorInvoker?.Invoke(error);
 		}
 
 		protected virtual void FireTimeout(WebError error)
 		{
-			Action<WebError> onErrorInvoker = this.OnErrorInvoker;
-			if (onErrorInvoker != null)
-			{
-				onErrorInvoker(error);
-			}
+			this.OnErrorInvoker?.Invoke(error);
 		}
 
 		protected void FireResult(T result)
 		{
-			Action<T> onCompleteInvoker = this.OnCompleteInvoker;
-			if (onCompleteInvoker != null)
-			{
-				onCompleteInvoker(result);
-			}
+			this.OnCompleteInvoker?.Invoke(result);
 		}
 
 		public void Call(Action<T> callback, Action<WebError> errorCallback = null, params object[] @params)

@@ -14,20 +14,12 @@ namespace GalsaNia.Core.WebServices
 
 		public void FireError(WebError error)
 		{
-			Action<WebError> action = this.onError;
-			if (action != null)
-			{
-				action(error);
-			}
+			this.onError?.Invoke(error);
 		}
 
 		public void FireResult(T result)
 		{
-			Action<T> action = this.onComplete;
-			if (action != null)
-			{
-				action(result);
-			}
+			this.onComplete?.Invoke(result);
 		}
 	}
 }
